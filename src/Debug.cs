@@ -68,6 +68,7 @@ namespace PMod.Debug {
 
 			InitEntries();
 			RenderEntries();
+			textTable.SetEntryValues(entries);
 			textTable.SetVisibility(true);
 		}
 
@@ -397,7 +398,7 @@ namespace PMod.Debug {
 		}
 	}
 
-	static class Logger {
+	static class DebugUtil {
 		public static string DEBUG_LOG_PATH = "debug.log";
 
 		public static void Log(string filePath, string str) {
@@ -406,6 +407,13 @@ namespace PMod.Debug {
 			var writer = new System.IO.StreamWriter(filePath, true);
 			writer.Write(str);
 			writer.Close();
+		}
+
+		/// <summary>
+		/// One record a line, fields separated by tabs, since a field can hold commas.
+		/// </summary>
+		public static void AppendRecord(string filePath, object[] fields) {
+			Log(filePath, string.Join("\t", fields) + "\n");
 		}
 
 		public static void TempDebugLog(string line) {
