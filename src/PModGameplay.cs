@@ -15,7 +15,7 @@ namespace PMod.Gameplay {
 		}
 
 		/// <summary>
-		/// How far gWork.katamariPosition moved over the last physics tick; zero after the first.
+		/// How far gWork.katamariPosition moved over the last physics tick; zero on the first tick.
 		/// </summary>
 		public Vector3 CurrentObservedVelocity() {
 			return observedVelocity;
