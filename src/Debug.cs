@@ -458,7 +458,7 @@ namespace PMod.Debug {
 		public string[] ObjectRecord(int idx) {
 			var p = gWork.monoName.list[idx];
 			return new string[] { p.MONO_ID, p.TEXT_ID1, p.TEXT_ID2, p.CATEGORY_ID, p.SIZE,
-				p.SPOT_ID, p.RARE.ToString(), p.UNIT_ID, String.Join(",", gWork.monoName.list[idx].ANIM_NAME), p.IGNORE_HOLE.ToString(), p.SIZE_ID, p.ATTACH_PATCH.ToString() };
+				p.SPOT_ID, p.RARE.ToString(), p.UNIT_ID, string.Join(",", p.ANIM_NAME), p.IGNORE_HOLE.ToString(), p.SIZE_ID, p.ATTACH_PATCH.ToString() };
 		}
 	}
 
