@@ -98,7 +98,7 @@ namespace PMod.Debug {
 				return;
 			}
 			// Entries interleave label and value: even indices fill column 0 and odd indices fill
-			// column 1. A set's rows must fit MAX_TABLE_ROWS; fullValues uses 15 of 16.
+			// column 1. A set's rows must fit MAX_TABLE_ROWS; fullValues uses 14 of 16.
 			entries = new string[shownValues.Length * 2];
 
 			for (int i = 0; i < shownValues.Length; i++) {
